@@ -2,7 +2,6 @@ using Amazon;
 using Amazon.Runtime;
 using Amazon.SimpleEmail;
 using Amazon.SimpleEmail.Model;
-using VELVOLIO.AlviRia.Extensions.ExceptionExtensions;
 using System;
 using System.IO;
 using System.Net.Mail;

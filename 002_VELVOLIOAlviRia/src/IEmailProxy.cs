@@ -1,4 +1,3 @@
-using VELVOLIO.AlviRia.Extensions.ExceptionExtensions;
 using System;
 using System.Threading.Tasks;
 using VELVOLIO.AlviRia.Configuration.Settings;

@@ -221,7 +221,7 @@ namespace VELVOLIO.AlviRia
             {
                 // Only non-nullable enums reach this branch, because a nullable enum's BaseType is
                 // ValueType.
-                return value.ToEnumDisplayString();
+                return ((Enum)(object)value).ToEnumDisplayString();
             }
 
             return value.ToString();

@@ -8,6 +8,7 @@ using System.Data.Common;
 using System.Data.Entity;
 using System.Data.SqlClient;
 using System.Linq;
+using System.Linq.Dynamic.Core;
 using System.Web;
 
 namespace VELVOLIO.AlviRia.Data

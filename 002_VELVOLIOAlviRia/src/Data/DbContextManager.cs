@@ -175,7 +175,7 @@ namespace VELVOLIO.AlviRia.Data
         {
             // Only names listed in configuration are visited, both primary and replica keys for
             // each.
-            foreach (var databaseSetting in AlviRiaConfig.Database.DatabaseSettings)
+            foreach (DatabaseSetting databaseSetting in AlviRiaConfig.Database.DatabaseSettings)
             {
                 CloseDbContextByName(GetCacheName(databaseSetting.Name, false));
                 CloseDbContextByName(GetCacheName(databaseSetting.Name, true));

@@ -487,4 +487,26 @@ namespace VELVOLIO.AlviRia.DataAnnotations
         public abstract List<TextValueDto> LoadCustomSource();
     }
 
+    /// <summary>
+    /// Marks an attribute as a query filter
+    /// </summary>
+    public interface BaseFilterAttribute
+    {
+    }
+
+    /// <summary>
+    /// 代码搜索方式
+    /// </summary>
+    public enum CodeFilterTypes
+    {
+        CodeNo
+    }
+
+    /// <summary>
+    /// 代码显示方式
+    /// </summary>
+    public enum CodeFormatTypes
+    {
+        CodeNoAndName
+    }
 }

@@ -12,7 +12,7 @@ namespace VELVOLIO.AlviRia.Extensions
         /// <summary>
         /// 包裝Enum成EnumInfo
         /// </summary>
-        public static List<EnumInfo> ToEnumInfoList(Type type, bool isTranslate = true)
+        public static List<EnumInfo> ToEnumInfoList(this Type type, bool isTranslate = true)
         {
             List<EnumInfo> list = new List<EnumInfo>();
 
