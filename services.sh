@@ -1,0 +1,23 @@
+# Shell functions that start, on this machine, the hosts that the back end and the tests need.
+# Source it, then call the functions.
+
+# The SQL Server stand-in (stubs/SqlServer) on 127.0.0.1:$1, with the schemas of both parts.
+start_sql_server() {
+    mono stubs/SqlServer/bin/Debug/net48/SqlServer.exe "$1" \
+        002_VELVOLIOAlviRia/Schema/AlviRia.sql 001_zenriFen/Schema/LabelPrinter.sql &
+    SQL_SERVER_PID=$!
+    for _ in $(seq 1 100); do
+        (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null && return 0
+        sleep 0.2
+    done
+    echo "SQL Server stand-in did not start" >&2
+    return 1
+}
+
+# The label printer: cupsd and a cups-pdf queue named LabelPDF; each printed page lands as a PDF
+# in ~/PDF of the printing user.
+start_label_printer() {
+    pgrep -x cupsd >/dev/null || /usr/sbin/cupsd
+    for _ in $(seq 1 50); do lpstat -r >/dev/null 2>&1 && break; sleep 0.2; done
+    lpadmin -p LabelPDF -E -v cups-pdf:/ -P /usr/share/ppd/cups-pdf/CUPS-PDF_opt.ppd 2>/dev/null
+}
