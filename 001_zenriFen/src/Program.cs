@@ -35,29 +35,27 @@ namespace zenriFen
         /// </summary>
         public static void PrintPendingLabels(string printerIpAddress, string userNo, string compNo)
         {
-            using (var db = DbContextManager.CreateDbContext<LabelPrinterEntities>("LabelPrinter"))
+            var db = DbContextManager.CreateDbContext<LabelPrinterEntities>("LabelPrinter");
+            var tasks = db.LSM_PrintLabel_ToDoListFillUpOrder(printerIpAddress, userNo, compNo).ToList();
+            if (tasks.Count == 0)
+                Console.WriteLine(CustomMessage.NoData);
+
+            foreach (var task in tasks)
             {
-                var tasks = db.LSM_PrintLabel_ToDoListFillUpOrder(printerIpAddress, userNo, compNo).ToList();
-                if (tasks.Count == 0)
-                    Console.WriteLine(CustomMessage.NoData);
-
-                foreach (var task in tasks)
+                Console.WriteLine(CustomMessage.PrintStart);
+                var dto = new FillUpOrderDto
                 {
-                    Console.WriteLine(CustomMessage.PrintStart);
-                    var dto = new FillUpOrderDto
-                    {
-                        CUST_NAME = task.CUST_NAME,
-                        STOCKNO = task.STOCKNO,
-                        QTY = task.QTY,
-                        FACTOR = task.FACTOR,
-                        PrinterName = task.PRINTER_NAME
-                    };
-                    for (int i = 0; i < (task.PRTLBL_QTY ?? 1); i++)
-                        new FillUpOrderLabel().Print(dto);
+                    CUST_NAME = task.CUST_NAME,
+                    STOCKNO = task.STOCKNO,
+                    QTY = task.QTY,
+                    FACTOR = task.FACTOR,
+                    PrinterName = task.PRINTER_NAME
+                };
+                for (int i = 0; i < (task.PRTLBL_QTY ?? 1); i++)
+                    new FillUpOrderLabel().Print(dto);
 
-                    db.LSM_PrintLabel_Complete(task.TASK_ID);
-                    Console.WriteLine(CustomMessage.PrintDone);
-                }
+                db.LSM_PrintLabel_Complete(task.TASK_ID);
+                Console.WriteLine(CustomMessage.PrintDone);
             }
         }
     }
