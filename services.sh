@@ -7,7 +7,7 @@ start_sql_server() {
         002_VELVOLIOAlviRia/Schema/AlviRia.sql 001_zenriFen/Schema/LabelPrinter.sql &
     SQL_SERVER_PID=$!
     for _ in $(seq 1 100); do
-        (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null && return 0
+        kill -0 "$SQL_SERVER_PID" && (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null && return 0
         sleep 0.2
     done
     echo "SQL Server stand-in did not start" >&2

@@ -45,3 +45,49 @@ namespace Backend.Tests
         }
     }
 }
+
+namespace Backend.Tests
+{
+    public class EncryptionTests
+    {
+        [Fact]
+        public void Encryption_RoundTripsAndGivesNullForUndecryptableText()
+        {
+            var cipher = Encryption.EncryptText("Label Desk 標籤");
+            Assert.NotEqual("Label Desk 標籤", cipher);
+            Assert.Equal("Label Desk 標籤", Encryption.DecryptText(cipher));
+            Assert.Null(Encryption.DecryptText("not base64!"));
+            Assert.ThrowsAny<Exception>(() => Encryption.DecryptText("not base64!", throwIf: true));
+            Assert.Equal("", Encryption.EncryptText(""));
+        }
+
+        [Fact]
+        public void ClientEncryption_RoundTripsAndGivesNullForUndecryptableText()
+        {
+            var encryption = new ClientEncryption();
+            Assert.Equal("{\"a\":1}", encryption.DecryptText(encryption.EncryptText("{\"a\":1}")));
+            Assert.Null(encryption.DecryptText("AAAA"));
+            Assert.Null(encryption.EncryptText(null));
+        }
+
+        [Fact]
+        public void EncryptToMd5AndSanitizeFileName()
+        {
+            Assert.Equal(Encryption.EncryptToMd5("abc"), Encryption.EncryptToMd5("abc"));
+            Assert.NotEqual(Encryption.EncryptToMd5("abc"), Encryption.EncryptToMd5("abd"));
+            Assert.Equal("", Encryption.EncryptToMd5(" "));
+            Assert.Equal("a-b-c-d-e-f-g-h-i", Encryption.SanitizeFileName(@"a\b/c:d*e?f<g>h|i"));
+        }
+
+        [Fact]
+        public void OtpIdentityCode_ValidatesTheCurrentCodeOnly()
+        {
+            var secret = OtpIdentityCode.GenerateSecretKey();
+            var code = new OtpNet.Totp(OtpNet.Base32Encoding.ToBytes(secret)).ComputeTotp();
+
+            Assert.True(OtpIdentityCode.ValidateCode(secret, " " + code + " "));
+            Assert.False(OtpIdentityCode.ValidateCode(secret, code == "000000" ? "111111" : "000000"));
+            Assert.Equal($"otpauth://totp/ann?secret={secret}&issuer=Labels", OtpIdentityCode.GenerateBarcodeUrl("Labels", "ann", secret));
+        }
+    }
+}

@@ -1,9 +1,19 @@
 using System.Configuration;
 using System.Data.Entity;
+using System.Data.Entity.Core.EntityClient;
 using System.Data.SqlClient;
+using System.Runtime.CompilerServices;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    sealed class ModuleInitializerAttribute : Attribute
+    {
+    }
+}
 
 namespace Backend.Tests
 {
@@ -37,6 +47,23 @@ namespace Backend.Tests
                 new SqlParameter("@type", type), new SqlParameter("@user", user), new SqlParameter("@printer", printer),
                 new SqlParameter("@labels", (object)labels ?? System.DBNull.Value), new SqlParameter("@stockNo", stockNo),
                 new SqlParameter("@qty", qty), new SqlParameter("@factor", (object)factor ?? System.DBNull.Value));
+        }
+    }
+
+    static class EfMetadata
+    {
+        /// <summary>
+        /// EF looks for ASP.NET while it resolves res://* metadata, and in an AppDomain other than
+        /// the first, where the test host runs the tests, Mono's System.Web then takes over that
+        /// AppDomain's configuration. Loading the metadata once, before any test has loaded
+        /// System.Web, leaves it cached, so EF does not look again.
+        /// </summary>
+        [ModuleInitializer]
+        internal static void Load()
+        {
+            typeof(zenriFen.Entities.LabelPrinterEntities).Assembly.GetManifestResourceNames();
+            new EntityConnection("metadata=res://*/LabelPrinterModel.csdl|res://*/LabelPrinterModel.ssdl|res://*/LabelPrinterModel.msl;provider=System.Data.SqlClient;provider connection string=''")
+                .GetMetadataWorkspace();
         }
     }
 
