@@ -23,6 +23,8 @@ namespace SqlServerStandIn
 
             using (var engine = new SqlEngine(connectionString))
             {
+                // Write-ahead logging lets readers go on while another connection writes.
+                engine.ExecuteBatch("PRAGMA journal_mode=WAL", null, result => { });
                 for (int i = 1; i < args.Length; i++)
                     foreach (var batch in Regex.Split(File.ReadAllText(args[i]), @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase))
                         engine.ExecuteBatch(batch, null, result => { });

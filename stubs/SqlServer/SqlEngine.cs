@@ -43,7 +43,6 @@ namespace SqlServerStandIn
         {
             _connection = new SqliteConnection(connectionString);
             _connection.Open();
-            Run("PRAGMA journal_mode=WAL", null);
             Run("PRAGMA busy_timeout=30000", null);
         }
 

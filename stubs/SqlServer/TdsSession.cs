@@ -60,7 +60,12 @@ namespace SqlServerStandIn
                     SendMessage(writer.ToArray());
                 }
             }
-            catch (IOException) { }
+            catch (Exception e)
+            {
+                // A failed connection ends alone; the server goes on with the others.
+                if (!(e is IOException))
+                    Console.Error.WriteLine(e.Message);
+            }
             finally
             {
                 _engine?.Dispose();
