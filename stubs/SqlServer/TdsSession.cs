@@ -17,8 +17,6 @@ namespace SqlServerStandIn
         const byte SqlBatch = 0x01, Rpc = 0x03, Reply = 0x04, Attention = 0x06, Login7 = 0x10, TransactionManager = 0x0E, PreLogin = 0x12;
         const ushort DoneMore = 0x01, DoneError = 0x02, DoneCount = 0x10, DoneAttention = 0x20;
         const ushort ProcIdExecuteSql = 10;
-        static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
-        static readonly DateTime SqlEpoch = new DateTime(1900, 1, 1);
 
         readonly TcpClient _client;
         readonly NetworkStream _stream;
@@ -156,7 +154,7 @@ namespace SqlServerStandIn
             _engine = new SqlEngine(_connectionString);
 
             writer.EnvChange(1, writer.BVarChar(database), writer.BVarChar(""));
-            writer.EnvChange(7, writer.BVarByte(Collation), writer.BVarByte(new byte[0]));
+            writer.EnvChange(7, writer.BVarByte(TokenWriter.Collation), writer.BVarByte(new byte[0]));
             writer.EnvChange(4, writer.BVarChar(_packetSize.ToString(CultureInfo.InvariantCulture)), writer.BVarChar(""));
             var ack = new TokenWriter();
             ack.Byte(1);
@@ -321,8 +319,8 @@ namespace SqlServerStandIn
                         int length = reader.ReadByte();
                         if (length == 0) return null;
                         if (length == 4)
-                            return SqlEpoch.AddDays(reader.ReadUInt16()).AddMinutes(reader.ReadUInt16());
-                        return SqlEpoch.AddDays(reader.ReadInt32()).AddMilliseconds(reader.ReadUInt32() * 10 / 3.0);
+                            return TokenWriter.SqlEpoch.AddDays(reader.ReadUInt16()).AddMinutes(reader.ReadUInt16());
+                        return TokenWriter.SqlEpoch.AddDays(reader.ReadInt32()).AddMilliseconds(reader.ReadUInt32() * 10 / 3.0);
                     }
                 case 0x2A: // DATETIME2N
                     {

@@ -11,8 +11,8 @@ namespace SqlServerStandIn
 {
     class TokenWriter
     {
-        static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
-        static readonly DateTime SqlEpoch = new DateTime(1900, 1, 1);
+        internal static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
+        internal static readonly DateTime SqlEpoch = new DateTime(1900, 1, 1);
         readonly MemoryStream _data = new MemoryStream();
 
         public int Length => (int)_data.Length;

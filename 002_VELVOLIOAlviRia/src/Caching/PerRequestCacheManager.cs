@@ -15,7 +15,7 @@ namespace VELVOLIO.AlviRia.Caching
         /// <summary>
         /// The items of the current request, or null outside a request.
         /// </summary>
-        protected virtual IDictionary GetItems()
+        private static IDictionary GetItems()
         {
             return HttpContext.Current?.Items;
         }
