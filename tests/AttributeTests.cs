@@ -41,6 +41,8 @@ namespace Backend.Tests
             var email = new MultiEmailAttribute();
             Assert.True(email.IsValid("ann.lee@mail.example.co.uk"));
             Assert.False(email.IsValid("ann@example"));
+            Assert.True(email.IsValid("ann@example.com;bo@example.org"));
+            Assert.False(email.IsValid("ann@example.com;bo@example"));
             Assert.Equal("Please enter the correct email and separated by a semicolon.", email.FormatErrorMessage("Mail"));
 
             var unvisual = new UnvisualCharacterAttribute();

@@ -56,6 +56,7 @@ namespace Backend.Tests
             var cipher = Encryption.EncryptText("Label Desk 標籤");
             Assert.NotEqual("Label Desk 標籤", cipher);
             Assert.Equal("Label Desk 標籤", Encryption.DecryptText(cipher));
+            Assert.Equal("line one\nline two\n", Encryption.DecryptText(Encryption.EncryptText("line one\nline two\n")));
             Assert.Null(Encryption.DecryptText("not base64!"));
             Assert.ThrowsAny<Exception>(() => Encryption.DecryptText("not base64!", throwIf: true));
             Assert.Equal("", Encryption.EncryptText(""));
@@ -73,7 +74,7 @@ namespace Backend.Tests
         [Fact]
         public void EncryptToMd5AndSanitizeFileName()
         {
-            Assert.Equal(Encryption.EncryptToMd5("abc"), Encryption.EncryptToMd5("abc"));
+            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", Encryption.EncryptToMd5("abc"));
             Assert.NotEqual(Encryption.EncryptToMd5("abc"), Encryption.EncryptToMd5("abd"));
             Assert.Equal("", Encryption.EncryptToMd5(" "));
             Assert.Equal("a-b-c-d-e-f-g-h-i", Encryption.SanitizeFileName(@"a\b/c:d*e?f<g>h|i"));

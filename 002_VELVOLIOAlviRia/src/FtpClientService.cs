@@ -49,7 +49,7 @@ namespace VELVOLIO.AlviRia
                 using (Stream requestStream = ftpWebRequest.GetRequestStream())
                 {
                     totalBytesSend = stream.Length;
-                    if (offSet > 0) stream.Seek(offSet, SeekOrigin.Begin);
+                    stream.Seek(offSet, SeekOrigin.Begin);
                     Byte[] buffer = new Byte[FtpClientService.BUFFER_SIZE];
                     int bytesRead;
                     do

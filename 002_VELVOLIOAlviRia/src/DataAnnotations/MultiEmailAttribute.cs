@@ -7,11 +7,13 @@ namespace VELVOLIO.AlviRia.DataAnnotations
     /// </summary>
     public class MultiEmailAttribute : RegularExpressionAttribute
     {
+        private const string Address = @"[&a-zA-Z0-9_\-\.]+[@][&a-zA-Z0-9\-]+[.]+[&a-zA-Z0-9\-]+([.]+[&a-zA-Z0-9\-]+|)([.]+[&a-zA-Z0-9\-]+|)";
+
         /// <summary>
-        /// Matches one address only despite the semicolon message; up to three dot-separated parts
+        /// Matches one or more addresses separated by a semicolon; up to three dot-separated parts
         /// after the @ are accepted, and '&amp;' is allowed in each part.
         /// </summary>
-        public MultiEmailAttribute() : base(@"^[&a-zA-Z0-9_\-\.]+[@][&a-zA-Z0-9\-]+[.]+[&a-zA-Z0-9\-]+([.]+[&a-zA-Z0-9\-]+|)([.]+[&a-zA-Z0-9\-]+|)$")
+        public MultiEmailAttribute() : base("^" + Address + "(;" + Address + ")*$")
         {
         }
 

@@ -77,7 +77,7 @@ namespace VELVOLIO.AlviRia.Security
                 csDecrypt = new CryptoStream(msDecrypt, new TripleDESCryptoServiceProvider().CreateDecryptor(key, iv), CryptoStreamMode.Read);
                 srDecrypt = new StreamReader(csDecrypt, new UnicodeEncoding());
 
-                return srDecrypt.ReadLine();
+                return srDecrypt.ReadToEnd();
             }
             finally
             {
@@ -118,7 +118,7 @@ namespace VELVOLIO.AlviRia.Security
                 // and format each one as a hexadecimal string.
                 for (var i = 0; i < hash.Length; i++)
                 {
-                    sBuilder.Append(hash[i].ToString("x"));
+                    sBuilder.Append(hash[i].ToString("x2"));
                 }
 
                 // Return the hexadecimal string.
