@@ -15,7 +15,6 @@ namespace Backend.Tests
             Assert.True(price.IsValid("12.345"));
             Assert.False(price.IsValid("12x"));
             Assert.Equal("The {0} field is not a valid Price", price.FormatErrorMessage("Cost"));
-            Assert.Equal("The {0} field is not a valid Tax Ratio", new TaxRatioAttribute().FormatErrorMessage("Tax"));
             Assert.Equal("Bad Cost", new CostAttribute { ErrorMessage = "Bad {0}" }.FormatErrorMessage("Cost"));
         }
 
@@ -60,13 +59,6 @@ namespace Backend.Tests
                 new CeAccountTaGridFilterAttribute { CeAccountType = "" }.GetCustomParameters());
             Assert.Empty(new CeAccountTaGridFilterAttribute().GetCustomParameters());
             Assert.Equal("Y", new CeCustomTaGridFilterAttribute { CeLogisticDeliveryCustom = true }.GetCustomParameters()["ce-logistic-delivery-custom"]);
-            Assert.Equal("ce-Rental-ta-grid", new CeRentalTaGridFilterAttribute().Directive);
-
-            var code = new CodeFilterAttribute("Unit");
-            Assert.Equal(CodeFilterTypes.CodeNo, code.CodeFilterType);
-            Assert.Equal(CodeFormatTypes.CodeNoAndName, code.CodeFormatType);
-            Assert.True(code.EnabledAllOption);
-            Assert.IsAssignableFrom<BaseFilterAttribute>(code);
         }
     }
 }

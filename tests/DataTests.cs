@@ -3,7 +3,12 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Entity.Infrastructure.Interception;
 using System.Data.SqlClient;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using VELVOLIO.AlviRia.Configuration;
 using VELVOLIO.AlviRia.Data;
 using Xunit;
@@ -45,18 +50,6 @@ namespace Backend.Tests
             var started = DateTime.UtcNow;
             Assert.Throws<SqlException>(() => AlviRiaConfig.LoadFromDatabase("Data Source=127.0.0.1,1;Connect Timeout=1;User ID=x;Password=x", 3, 300));
             Assert.True(DateTime.UtcNow - started >= TimeSpan.FromMilliseconds(600));
-        }
-
-        [Fact]
-        public void CreateDbContext_WithEfMetadataReachesTheProcedures()
-        {
-            TestDatabase.AddTask("ISSUE", "L5", "LabelPDF", "ST-L5", 1, null, 3);
-            var db = DbContextManager.CreateDbContext<LabelPrinterEntities>("LabelPrinter");
-
-            var row = Assert.Single(db.LSM_PrintLabel_ToDoListIssue("127.0.0.1", "L5", "01").ToList());
-            Assert.Equal("ST-L5", row.STOCKNO);
-            Assert.Equal(3, row.PRTLBL_QTY);
-            Assert.IsType<LabelPrinterEntities>(new EfDContextManagerProxy().CreateDbContext("LabelPrinter", typeof(LabelPrinterEntities)));
         }
 
         [Fact]
@@ -138,19 +131,89 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void NoLockInterceptor_ReadsAndWritesStillSucceed()
+        public void NoLockInterceptor_SendsTheIsolationStatementBeforeAReadAndNoneBeforeAnInsert()
         {
+            // EF asks the server for its edition when it first builds the model: done here, before recording.
+            NewItemContext().Database.Initialize(force: false);
+            var recorder = new BatchRecorder();
             var interceptor = new NoLockInterceptor();
             DbInterception.Add(interceptor);
             try
             {
-                var db = NewItemContext();
-                db.BulkInserts(new[] { new TestItem { NAME = "L10" } });
+                var db = new TestItemContext(recorder.ConnectionString);
+                db.Items.Add(new TestItem { NAME = "L10" });
+                db.SaveChanges();
+                Assert.Empty(recorder.Batches);
+
                 Assert.Equal("L10", db.Items.Single(i => i.NAME == "L10").NAME);
+                Assert.Equal(2, recorder.Batches.Count);
+                Assert.Equal("SET TRANSACTION ISOLATION LEVEL READ UNCOMMITTED", recorder.Batches[0].Trim());
+                Assert.StartsWith("SELECT", recorder.Batches[1]);
             }
             finally
             {
                 DbInterception.Remove(interceptor);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Passes each connection on to the SQL Server stand-in and keeps, in order, the text of every
+    /// SQL batch that the client sends.
+    /// </summary>
+    sealed class BatchRecorder
+    {
+        readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+        readonly SqlConnectionStringBuilder _server = new SqlConnectionStringBuilder(TestDatabase.ConnectionString);
+        public readonly List<string> Batches = new List<string>();
+
+        public BatchRecorder()
+        {
+            _listener.Start();
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    var client = _listener.AcceptTcpClient().GetStream();
+                    var server = new TcpClient("127.0.0.1", int.Parse(_server.DataSource.Split(',')[1])).GetStream();
+                    new Thread(() => { try { server.CopyTo(client); } catch (IOException) { } }) { IsBackground = true }.Start();
+                    new Thread(() => Record(client, server)) { IsBackground = true }.Start();
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        public string ConnectionString =>
+            new SqlConnectionStringBuilder(_server.ConnectionString) { DataSource = "127.0.0.1," + ((IPEndPoint)_listener.LocalEndpoint).Port }.ConnectionString;
+
+        /// <summary>
+        /// Reads the client's TDS packets; a batch message (type 1) is its headers, whose length
+        /// comes first, then the text in UTF-16.
+        /// </summary>
+        void Record(Stream client, Stream server)
+        {
+            var reader = new BinaryReader(client);
+            var message = new MemoryStream();
+            try
+            {
+                while (true)
+                {
+                    var header = reader.ReadBytes(8);
+                    var payload = reader.ReadBytes((header[2] << 8 | header[3]) - 8);
+                    message.Write(payload, 0, payload.Length);
+                    if (header[0] == 1 && (header[1] & 1) == 1)
+                    {
+                        var bytes = message.ToArray();
+                        lock (Batches)
+                            Batches.Add(Encoding.Unicode.GetString(bytes, BitConverter.ToInt32(bytes, 0), bytes.Length - BitConverter.ToInt32(bytes, 0)));
+                    }
+                    if ((header[1] & 1) == 1)
+                        message.SetLength(0);
+                    server.Write(header, 0, header.Length);
+                    server.Write(payload, 0, payload.Length);
+                }
+            }
+            catch (Exception e) when (e is IOException || e is IndexOutOfRangeException)
+            {
             }
         }
     }
@@ -171,6 +234,7 @@ namespace Backend.Tests
             Assert.Equal("01", row.COMP_NO);
             Assert.Empty(db.LSM_PrintLabel_ToDoListIssue("127.0.0.1", "Z2", "02"));
             Assert.Empty(db.LSM_PrintLabel_ToDoListIssue("10.1.1.1", "Z2", "01"));
+            Assert.IsType<LabelPrinterEntities>(new EfDContextManagerProxy().CreateDbContext("LabelPrinter", typeof(LabelPrinterEntities)));
         }
 
         [Fact]

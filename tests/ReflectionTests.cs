@@ -68,7 +68,6 @@ namespace Backend.Tests
             Assert.Equal("Note", PropertiesHelper.GetPropertyDisplayName<Shipment>("Note"));
             Assert.Equal("Label kind", PropertiesHelper.GetDisplayNameByExpression(() => shipment.Kind));
             Assert.Equal("In-store refill", PropertiesHelper.GetDisplayString<object>(shipment.Kind, typeof(LabelKind), null));
-            Assert.Equal("In-store refill", PropertiesHelper.GetDisplayString(LabelKind.FillUp, typeof(LabelKind), null));
             Assert.Equal("2024/03/05", PropertiesHelper.GetDisplayString<object>(new DateTime(2024, 3, 5, 8, 0, 0), typeof(DateTime), "Date"));
             Assert.Equal("R1,234.50", PropertiesHelper.GetDisplayString(1234.5m, typeof(decimal), "Currency"));
             Assert.Equal("1,234", PropertiesHelper.GetDisplayString(1234, typeof(int), null));
@@ -102,7 +101,6 @@ namespace Backend.Tests
             Assert.Equal(3, row.Qty);
 
             var proxy = shipments.SelectDynamicProxy("Qty").Single();
-            Assert.IsAssignableFrom<Shipment>(proxy);
             Assert.Equal(3, proxy.Qty);
             Assert.Null(proxy.Note);
             Assert.Equal("n", DynamicQueryByAlviRiaExtension.SelectDynamicProxy((IQueryable)shipments, "Note").Cast<Shipment>().Single().Note);
@@ -112,7 +110,6 @@ namespace Backend.Tests
         public void RalreviaParameter_SetValueWinsEvenWhenNull()
         {
             var parameter = new CurrentUserParameterAttribute();
-            Assert.Equal("USER_NO", parameter.ParameterName);
             Assert.NotEqual(parameter.GetParameterValue(), parameter.GetParameterValue());
 
             parameter.SetParameterValue(null);

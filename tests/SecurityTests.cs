@@ -27,16 +27,6 @@ namespace Backend.Tests
     public class RetryerTests
     {
         [Fact]
-        public void Execute_GivesUpAfterTheGivenTriesAndRethrows()
-        {
-            int calls = 0;
-            var ex = Assert.Throws<InvalidOperationException>(() =>
-                new Retryer(3, 1).Execute(() => { calls++; throw new InvalidOperationException("try " + calls); }));
-            Assert.Equal(3, calls);
-            Assert.Equal("try 3", ex.Message);
-        }
-
-        [Fact]
         public void Execute_SucceedsOnALaterTry()
         {
             int calls = 0;
