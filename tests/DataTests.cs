@@ -246,6 +246,10 @@ namespace Backend.Tests
 
             Assert.Equal(1, db.LSM_PrintLabel_Complete(task.TASK_ID));
             Assert.Empty(db.LSM_PrintLabel_ToDoListFillUpOrder("127.0.0.1", "Z3", "01"));
+
+            TestDatabase.Execute("UPDATE dbo.LSM_PRINTLABEL_TASK SET DONEYN = @doneYn WHERE TASK_ID = @taskId",
+                new SqlParameter("@doneYn", "N"), new SqlParameter("@taskId", task.TASK_ID));
+            Assert.Equal(task.TASK_ID, Assert.Single(db.LSM_PrintLabel_ToDoListFillUpOrder("127.0.0.1", "Z3", "01").ToList()).TASK_ID);
             Assert.Equal(0, db.LSM_PrintLabel_Complete(null));
         }
     }

@@ -72,10 +72,11 @@ namespace Backend.Tests
             {
                 ("zh-TW", "Model.BaseDto.ACTIVEYN", "有效"), ("zh-TW", "Model.OrderDto.CODE", "代碼"),
                 ("zh-TW", "Enums.LabelKind.FillUp", "補貨"), ("zh-TW", "Code.Unit.KG", "公斤"),
-                ("zh-TW", "Common.Save", "儲存"), ("zh-TW", "Program.LSM001", "標籤列印"), ("en-US", "Common.Save", "Save now")
+                ("zh-TW", "Common.Save", "儲存"), ("zh-TW", "Program.LSM001", "標籤列印"), ("en-US", "Common.Save", "Save now"),
+                ("en-US", "Code.Unit.KG", null)
             })
                 TestDatabase.Execute("INSERT INTO dbo.SYSLANGSTRING (LANG, RS_KEY, RS_VALUE) VALUES (@lang, @key, @value)",
-                    new SqlParameter("@lang", lang), new SqlParameter("@key", key), new SqlParameter("@value", value));
+                    new SqlParameter("@lang", lang), new SqlParameter("@key", key), new SqlParameter("@value", (object)value ?? DBNull.Value));
             AlviRiaConfig.Product.EnabledMultiLang = true;
             LanguageHelper.InitLocalizedStringProvider();
 

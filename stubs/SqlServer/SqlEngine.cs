@@ -197,22 +197,30 @@ namespace SqlServerStandIn
                     return null;
                 return "PRAGMA read_uncommitted=" + (Regex.IsMatch(sql, @"READ\s+UNCOMMITTED", RegexOptions.IgnoreCase) ? 1 : 0);
             }
-            sql = Regex.Replace(sql, @"(\[dbo\]|\bdbo)\s*\.\s*", "", RegexOptions.IgnoreCase);
-            sql = Regex.Replace(sql, @"\bN'", "'");
-            sql = Regex.Replace(sql, @"\bscope_identity\s*\(\s*\)|@@IDENTITY", "last_insert_rowid()", RegexOptions.IgnoreCase);
-            sql = Regex.Replace(sql, @"@@ROWCOUNT", "changes()", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"\bserverproperty\s*\(\s*'EngineEdition'\s*\)", "3", RegexOptions.IgnoreCase);
-            sql = Regex.Replace(sql, @"\bGETDATE\s*\(\s*\)", "datetime('now','localtime')", RegexOptions.IgnoreCase);
-            sql = Regex.Replace(sql, @"\(\s*MAX\s*\)", "", RegexOptions.IgnoreCase);
-            sql = Regex.Replace(sql, @"\bISNULL\s*\(", "IFNULL(", RegexOptions.IgnoreCase);
-            sql = Regex.Replace(sql, @"\bWITH\s*\(\s*NOLOCK\s*\)", "", RegexOptions.IgnoreCase);
-            sql = Regex.Replace(sql, @"\b(?:BIG|SMALL)?INT\s+IDENTITY\s*\(\s*\d+\s*,\s*\d+\s*\)", "INTEGER", RegexOptions.IgnoreCase);
+            // Text and string literals take turns; a literal ('' is a quote in it) loses its N prefix.
+            var parts = Regex.Split(sql, @"(?:\bN)?('(?:[^']|'')*')");
+            for (int i = 0; i < parts.Length; i += 2)
+                parts[i] = TranslateOutsideLiterals(parts[i]);
+            sql = string.Concat(parts);
             sql = Regex.Replace(sql, @"^INSERT\s+(?!INTO\b)", "INSERT INTO ", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"^(BEGIN|COMMIT|ROLLBACK)\s+TRAN\b", "$1 TRANSACTION", RegexOptions.IgnoreCase);
             var top = Regex.Match(sql, @"^(SELECT\s+(?:DISTINCT\s+)?)TOP\s*\(?\s*(\d+)\s*\)?", RegexOptions.IgnoreCase);
             if (top.Success)
                 sql = top.Groups[1].Value + sql.Substring(top.Length) + " LIMIT " + top.Groups[2].Value;
             return sql;
+        }
+
+        static string TranslateOutsideLiterals(string sql)
+        {
+            sql = Regex.Replace(sql, @"(\[dbo\]|\bdbo)\s*\.\s*", "", RegexOptions.IgnoreCase);
+            sql = Regex.Replace(sql, @"\bscope_identity\s*\(\s*\)|@@IDENTITY", "last_insert_rowid()", RegexOptions.IgnoreCase);
+            sql = Regex.Replace(sql, @"@@ROWCOUNT", "changes()", RegexOptions.IgnoreCase);
+            sql = Regex.Replace(sql, @"\bGETDATE\s*\(\s*\)", "datetime('now','localtime')", RegexOptions.IgnoreCase);
+            sql = Regex.Replace(sql, @"\(\s*MAX\s*\)", "", RegexOptions.IgnoreCase);
+            sql = Regex.Replace(sql, @"\bISNULL\s*\(", "IFNULL(", RegexOptions.IgnoreCase);
+            sql = Regex.Replace(sql, @"\bWITH\s*\(\s*NOLOCK\s*\)", "", RegexOptions.IgnoreCase);
+            return Regex.Replace(sql, @"\b(?:BIG|SMALL)?INT\s+IDENTITY\s*\(\s*\d+\s*,\s*\d+\s*\)", "INTEGER", RegexOptions.IgnoreCase);
         }
 
         StatementResult Run(string sql, IDictionary<string, object> parameters)

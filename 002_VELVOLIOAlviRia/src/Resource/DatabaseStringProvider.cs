@@ -33,6 +33,8 @@ namespace VELVOLIO.AlviRia.Resource
                 {
                     while (reader.Read())
                     {
+                        if (reader["RS_VALUE"] is DBNull)
+                            continue;
                         string lang = reader["LANG"].ToString();
                         if (!resources.ContainsKey(lang))
                             resources.Add(lang, new Dictionary<string, string>());
