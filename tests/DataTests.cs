@@ -195,24 +195,23 @@ namespace Backend.Tests
             var message = new MemoryStream();
             try
             {
-                while (true)
+                for (var header = reader.ReadBytes(8); header.Length == 8; header = reader.ReadBytes(8))
                 {
-                    var header = reader.ReadBytes(8);
                     var payload = reader.ReadBytes((header[2] << 8 | header[3]) - 8);
                     message.Write(payload, 0, payload.Length);
-                    if (header[0] == 1 && (header[1] & 1) == 1)
+                    if ((header[1] & 1) == 1)
                     {
                         var bytes = message.ToArray();
-                        lock (Batches)
-                            Batches.Add(Encoding.Unicode.GetString(bytes, BitConverter.ToInt32(bytes, 0), bytes.Length - BitConverter.ToInt32(bytes, 0)));
-                    }
-                    if ((header[1] & 1) == 1)
                         message.SetLength(0);
+                        if (header[0] == 1)
+                            lock (Batches)
+                                Batches.Add(Encoding.Unicode.GetString(bytes, BitConverter.ToInt32(bytes, 0), bytes.Length - BitConverter.ToInt32(bytes, 0)));
+                    }
                     server.Write(header, 0, header.Length);
                     server.Write(payload, 0, payload.Length);
                 }
             }
-            catch (Exception e) when (e is IOException || e is IndexOutOfRangeException)
+            catch (IOException)
             {
             }
         }
