@@ -14,7 +14,8 @@ namespace Backend.Tests
             Assert.True(price.IsValid(null));
             Assert.True(price.IsValid("12.345"));
             Assert.False(price.IsValid("12x"));
-            Assert.Equal("The {0} field is not a valid Price", price.FormatErrorMessage("Cost"));
+            Assert.False(price.IsValid("-1"));
+            Assert.Equal("The Cost field is not a valid Price", price.FormatErrorMessage("Cost"));
             Assert.Equal("Bad Cost", new CostAttribute { ErrorMessage = "Bad {0}" }.FormatErrorMessage("Cost"));
         }
 
@@ -23,9 +24,10 @@ namespace Backend.Tests
         {
             var quantity = new QuantityAttribute();
             Assert.True(quantity.IsValid(null));
-            Assert.True(quantity.IsValid("-12"));
+            Assert.False(quantity.IsValid("-12"));
+            Assert.True(new QuantityAttribute { AllowNegative = true }.IsValid("-12"));
             Assert.False(quantity.IsValid("1.5"));
-            Assert.Equal("The {0} field is not a valid Quantity", quantity.FormatErrorMessage("Qty"));
+            Assert.Equal("The Qty field is not a valid Quantity", quantity.FormatErrorMessage("Qty"));
         }
 
         [Fact]
@@ -35,7 +37,7 @@ namespace Backend.Tests
             Assert.True(yesNo.IsValid("y"));
             Assert.False(yesNo.IsValid("x"));
             Assert.False(yesNo.IsValid(null));
-            Assert.Equal("The {0} field must be Y or N ", yesNo.FormatErrorMessage("Active"));
+            Assert.Equal("The Active field must be Y or N ", yesNo.FormatErrorMessage("Active"));
 
             var email = new MultiEmailAttribute();
             Assert.True(email.IsValid("ann.lee@mail.example.co.uk"));

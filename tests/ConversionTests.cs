@@ -51,6 +51,9 @@ namespace Backend.Tests
             Assert.Equal(SmtpProxies.SendGridAPI, TypeConverterHelper.TryConvert<SmtpProxies>("1"));
             Assert.Equal(SmtpProxies.Smtp, TypeConverterHelper.Convert<SmtpProxies>(null));
             Assert.Throws<ArgumentException>(() => TypeConverterHelper.Convert<SmtpProxies>("Fax"));
+            Assert.Null(TypeConverterHelper.TryConvert<SmtpProxies>("Fax"));
+            Assert.Equal(SmtpProxies.AwsAPI, TypeConverterHelper.Convert<SmtpProxies?>("AwsAPI"));
+            Assert.Equal(SmtpProxies.SendGridAPI, TypeConverterHelper.TryConvert<SmtpProxies?>("SendGridAPI"));
             Assert.Throws<NotSupportedException>(() => new EnumConverter().Convert("AwsAPI"));
         }
 

@@ -31,6 +31,8 @@ namespace Backend.Tests
         public int? Qty { get; set; }
 
         public string Note { get; set; }
+
+        public string Unit { get; set; } = "PCS";
     }
 
     public class ShipmentRow
@@ -103,6 +105,8 @@ namespace Backend.Tests
             var proxy = shipments.SelectDynamicProxy("Qty").Single();
             Assert.Equal(3, proxy.Qty);
             Assert.Null(proxy.Note);
+            Assert.Equal("PCS", proxy.Unit);
+            Assert.Same(proxy.GetType(), shipments.SelectDynamicProxy("Note").Single().GetType());
             Assert.Equal("n", DynamicQueryByAlviRiaExtension.SelectDynamicProxy((IQueryable)shipments, "Note").Cast<Shipment>().Single().Note);
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel.DataAnnotations;
+using VELVOLIO.AlviRia.Configuration;
 using VELVOLIO.AlviRia.Configuration.Settings;
 using VELVOLIO.AlviRia.Serializer;
 using Xunit;
@@ -46,6 +47,7 @@ namespace Backend.Tests
             Assert.Null(BinaryHelper.Serialize(null));
             Assert.Null(BinaryHelper.Deserialize<SmtpSetting>(null));
             Assert.ThrowsAny<Exception>(() => BinaryHelper.ObjectToString(new Customer()));
+            Assert.Equal("us-east-1", BinaryHelper.Deserialize<EmailSetting>(BinaryHelper.Serialize(AlviRiaConfig.Email)).SmtpApiSetting.Url);
         }
     }
 }

@@ -75,6 +75,7 @@ namespace VELVOLIO.AlviRia
                     if (ftpWebResponse != null) ftpWebResponse.Close();
                     throw;
                 }
+                if (ftpWebResponse != null) ftpWebResponse.Close();
                 if (this.CurrentRetryTime <= this.RetryTimes)
                 {
                     this.CurrentRetryTime++;

@@ -153,7 +153,7 @@ namespace VELVOLIO.AlviRia.Configuration
                     }
                     // AddSetting never overwrites, so calling this after the key is already set
                     // has no effect.
-                    AddSetting("SystemNotifierMail", myFTPSetting.SystemNotifierMail);
+                    AddSetting("SystemNotifierMail", myFTPSetting.SystemNotifierMail ?? GetAppSetting("SystemNotifierMail"));
                 }
             }
         }

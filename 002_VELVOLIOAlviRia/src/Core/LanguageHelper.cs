@@ -30,8 +30,9 @@ namespace VELVOLIO.AlviRia.Core
                 // is why its symbol can be changed, unlike one from GetCultureInfo.
                 if (africaCurrencyCulture == null)
                 {
-                    africaCurrencyCulture = new CultureInfo("en-US");
-                    africaCurrencyCulture.NumberFormat.CurrencySymbol = "R";
+                    var culture = new CultureInfo("en-US");
+                    culture.NumberFormat.CurrencySymbol = "R";
+                    africaCurrencyCulture = culture;
                 }
 
                 return africaCurrencyCulture;

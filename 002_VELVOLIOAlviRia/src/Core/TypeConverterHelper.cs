@@ -55,7 +55,7 @@ namespace VELVOLIO.AlviRia.Core
         {
             // Checked before the dictionary lookup because concrete enum types are never keys in
             // the table.
-            if (type.IsEnum)
+            if ((Nullable.GetUnderlyingType(type) ?? type).IsEnum)
                 return TypeConverters[typeof(Enum)];
             Type nullable = type;
             // Nullable<T> is unwrapped so int? uses the int converter; the converter itself
@@ -78,10 +78,11 @@ namespace VELVOLIO.AlviRia.Core
         public static object TryConvert(Type type, object value)
         {
             ITypeConverter convertType = GetConvertType(type);
+            Type enumType = Nullable.GetUnderlyingType(type) ?? type;
             // Enums need the concrete target type, which the single-argument ITypeConverter
             // methods cannot carry, hence the cast to EnumConverter.
-            if (type.IsEnum)
-                return ((EnumConverter)convertType).Convert(type, value);
+            if (enumType.IsEnum)
+                return ((EnumConverter)convertType).TryConvert(enumType, value);
             else
                 return convertType.TryConvert(value);
         }
@@ -106,10 +107,10 @@ namespace VELVOLIO.AlviRia.Core
         public static object Convert(Type type, object value)
         {
             ITypeConverter convertType = GetConvertType(type);
-            // Same enum path as TryConvert; for enums there is no separate lenient and strict
-            // form.
-            if (type.IsEnum)
-                return ((EnumConverter)convertType).Convert(type, value);
+            Type enumType = Nullable.GetUnderlyingType(type) ?? type;
+            // Same enum path as TryConvert, except that a name no member has throws here.
+            if (enumType.IsEnum)
+                return ((EnumConverter)convertType).Convert(enumType, value);
             else
                 return convertType.Convert(value);
         }

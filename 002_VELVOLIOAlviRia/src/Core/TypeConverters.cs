@@ -214,5 +214,20 @@ namespace VELVOLIO.AlviRia.Core
 
             return System.Convert.ChangeType(Enum.Parse(enumType, value.ToString()), enumType);
         }
+
+        /// <summary>
+        /// 轉換為指定列舉型別,找不到對應的列舉項目時回傳 null
+        /// </summary>
+        public object TryConvert(Type enumType, object value)
+        {
+            try
+            {
+                return Convert(enumType, value);
+            }
+            catch (ArgumentException)
+            {
+                return null;
+            }
+        }
     }
 }

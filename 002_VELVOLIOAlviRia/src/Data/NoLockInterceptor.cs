@@ -46,11 +46,13 @@ namespace VELVOLIO.AlviRia.Data
             // A separate command on the same connection and transaction switches the session
             // isolation level before the intercepted command runs; the setting stays on the
             // connection afterwards.
-            DbCommand tmpCmd = command.Connection.CreateCommand();
-            tmpCmd.Connection = command.Connection;
-            tmpCmd.CommandText = "SET TRANSACTION ISOLATION LEVEL READ UNCOMMITTED ";
-            tmpCmd.Transaction = command.Transaction;
-            tmpCmd.ExecuteNonQuery();
+            using (DbCommand tmpCmd = command.Connection.CreateCommand())
+            {
+                tmpCmd.Connection = command.Connection;
+                tmpCmd.CommandText = "SET TRANSACTION ISOLATION LEVEL READ UNCOMMITTED ";
+                tmpCmd.Transaction = command.Transaction;
+                tmpCmd.ExecuteNonQuery();
+            }
         }
     }
 }

@@ -13,7 +13,7 @@ namespace VELVOLIO.AlviRia.DataAnnotations
     public class DecimalAttribute : ValidationAttribute
     {
         /// <summary>
-        /// Stored only; IsValid does not check the count of integer digits, Point or AllowNegative.
+        /// Stored only; IsValid does not check the count of integer digits or Point.
         /// </summary>
         public int IntegerNumber { get; set; }
 
@@ -32,10 +32,8 @@ namespace VELVOLIO.AlviRia.DataAnnotations
 
         public override string FormatErrorMessage(string name)
         {
-            // The default message keeps {0}, which ValidationAttribute does not fill in this path,
-            // so the placeholder stays in the text.
             if (ErrorMessage == null && ErrorMessageResourceName == null)
-                return "The {0} field is not a valid " + ValidateName;
+                return string.Format("The {0} field is not a valid " + ValidateName, name);
 
             return base.FormatErrorMessage(name);
         }
@@ -46,11 +44,11 @@ namespace VELVOLIO.AlviRia.DataAnnotations
             if (value == null)
                 return true;
 
-            // Valid whenever the value converts to decimal; precision and sign are not checked
-            // here.
+            // Valid whenever the value converts to decimal and is not negative unless
+            // AllowNegative; precision is not checked here.
             object conval = TypeConverterHelper.TryConvert<decimal>(value);
 
-            return conval != null ? true : false;
+            return conval != null && (AllowNegative || (decimal)conval >= 0);
         }
 
     }

@@ -23,7 +23,7 @@ namespace VELVOLIO.AlviRia.DataAnnotations
         public override string FormatErrorMessage(string name)
         {
             if (ErrorMessage == null && ErrorMessageResourceName == null)
-                return "The {0} field is not a valid " + ValidateName;
+                return string.Format("The {0} field is not a valid " + ValidateName, name);
 
             return base.FormatErrorMessage(name);
         }
@@ -37,8 +37,8 @@ namespace VELVOLIO.AlviRia.DataAnnotations
             // fraction fails if the conversion fails.
             object conval = TypeConverterHelper.TryConvert<int>(value);
 
-            // AllowNegative is not checked.
-            return conval != null ? true : false;
+            // A negative value is valid only with AllowNegative.
+            return conval != null && (AllowNegative || (int)conval >= 0);
         }
     }
 

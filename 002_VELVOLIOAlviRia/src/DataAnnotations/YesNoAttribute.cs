@@ -17,7 +17,7 @@ namespace VELVOLIO.AlviRia.DataAnnotations
         public override string FormatErrorMessage(string name)
         {
             if (ErrorMessage == null && ErrorMessageResourceName == null)
-                return "The {0} field must be Y or N ";
+                return string.Format("The {0} field must be Y or N ", name);
 
             return base.FormatErrorMessage(name);
         }

@@ -15,10 +15,17 @@ namespace VELVOLIO.AlviRia.Extensions
         private const string DynamicModuleName = "DynamicAssemblyModule";
         private const string ProxyClassNameFormater = "{0}Proxy";
 
+        /// <summary>
+        /// One proxy type per base type, built on first use: Run-only dynamic assemblies stay loaded
+        /// for the AppDomain's lifetime.
+        /// </summary>
+        private static readonly ConcurrentDictionary<Type, Type> ProxyTypes = new ConcurrentDictionary<Type, Type>();
+
         public static object CreateDynamicProxy(Type typeNeedProxy)
         {
-            // Every call defines a new dynamic assembly with the same name, and Run-only
-            // assemblies stay loaded for the AppDomain's lifetime.
+            if (ProxyTypes.TryGetValue(typeNeedProxy, out Type proxyType))
+                return Activator.CreateInstance(proxyType);
+
             AssemblyName assemblyName = new AssemblyName(DynamicAssemblyName);
 
             // The value of the enum named AssemblyBuilderAccess.RunAndSave will not compile in Silverlight
@@ -40,11 +47,13 @@ namespace VELVOLIO.AlviRia.Extensions
             // define the paramterless constructor
             ConstructorBuilder constructor = tb.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, Type.EmptyTypes);
             ILGenerator il = constructor.GetILGenerator();
-            // The constructor body is only a return; the base constructor is not called, so base
-            // field initializers and constructor logic do not run.
+            // The constructor calls the base parameterless constructor, so base field initializers
+            // and constructor logic run.
+            il.Emit(OpCodes.Ldarg_0);
+            il.Emit(OpCodes.Call, typeNeedProxy.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null));
             il.Emit(OpCodes.Ret);
 
-            Type objectType = tb.CreateType();
+            Type objectType = ProxyTypes.GetOrAdd(typeNeedProxy, tb.CreateType());
 
             object instance = Activator.CreateInstance(objectType);
 

@@ -1,5 +1,6 @@
 using VELVOLIO.AlviRia.Core;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.IO;
@@ -14,7 +15,7 @@ namespace VELVOLIO.AlviRia.Extensions
 
         #region Variables
 
-        private static Dictionary<Type, Dictionary<string, string>> _cacheEnum = new Dictionary<Type, Dictionary<string, string>>();
+        private static ConcurrentDictionary<Type, Dictionary<string, string>> _cacheEnum = new ConcurrentDictionary<Type, Dictionary<string, string>>();
 
         private static readonly Object GetEnumDescDictionaryLock = new Object();
 
@@ -97,7 +98,7 @@ namespace VELVOLIO.AlviRia.Extensions
                     }
 
                     // Add Cache
-                    _cacheEnum.Add(enumType, displayDictionary);
+                    _cacheEnum[enumType] = displayDictionary;
 
                     // Return
                     return displayDictionary;

@@ -14,7 +14,7 @@ namespace VELVOLIO.AlviRia.Security
 
         public static string GenerateBarcodeUrl(string issuer, string name, string secretKey)
         {
-            var result = $"otpauth://totp/{name}?secret={secretKey}&issuer={issuer}";
+            var result = $"otpauth://totp/{Uri.EscapeDataString(name)}?secret={secretKey}&issuer={Uri.EscapeDataString(issuer)}";
             return result;
         }
 

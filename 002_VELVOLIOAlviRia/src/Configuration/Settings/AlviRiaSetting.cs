@@ -257,6 +257,7 @@ namespace VELVOLIO.AlviRia.Configuration.Settings
         public bool EnabledSsl { set; get; }
     }
 
+    [Serializable]
     public class SmtpApiSetting
     {
         public string Url { set; get; }
