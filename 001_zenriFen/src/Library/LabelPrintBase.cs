@@ -3,6 +3,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Drawing.Printing;
+using System.IO;
 using System.Net;
 using System.Windows.Forms;
 using VELVOLIO.Library.Labels;
@@ -94,28 +95,28 @@ namespace zenriFen.Library
 
                 else if (item.Type == LabelItemType.Text)
                 {
-                    // A new Font is created for every text and barcode item and is not disposed
-                    // here.
-                    Font font = new Font(item.Text_FontName ?? Common.DefaultText.FontName,
-                                         item.Text_FontSize ?? Common.DefaultText.FontSize);
-                    DrawString(itemValue, font, pointX, pointY, item.Text_Prefix, item.Text_Suffix);
+                    // A new Font is created for every text and barcode item and disposed once it
+                    // is drawn.
+                    using (Font font = new Font(item.Text_FontName ?? Common.DefaultText.FontName,
+                                                item.Text_FontSize ?? Common.DefaultText.FontSize))
+                        DrawString(itemValue, font, pointX, pointY, item.Text_Prefix, item.Text_Suffix);
                 }
 
                 else if (item.Type == LabelItemType.Barcode)
                 {
-                    Font font = new Font(item.Text_FontName ?? Common.DefaultText.FontName,
-                                         item.Text_FontSize ?? Common.DefaultText.FontSize);
                     // Width and Height are read with .Value, so a barcode or QR item without both
                     // throws InvalidOperationException. The same happens when BarcodeRangeWidth or
                     // BarcodeRangeStartX is null.
-                    DrawBarcodeByProxy(itemValue,
-                                       pointX,
-                                       pointY,
-                                       item.Width.Value,
-                                       item.Height.Value,
-                                       font,
-                                       item.BarcodeRangeWidth,
-                                       item.BarcodeRangeStartX);
+                    using (Font font = new Font(item.Text_FontName ?? Common.DefaultText.FontName,
+                                                item.Text_FontSize ?? Common.DefaultText.FontSize))
+                        DrawBarcodeByProxy(itemValue,
+                                           pointX,
+                                           pointY,
+                                           item.Width.Value,
+                                           item.Height.Value,
+                                           font,
+                                           item.BarcodeRangeWidth,
+                                           item.BarcodeRangeStartX);
                 }
 
                 else if (item.Type == LabelItemType.QRCode)
@@ -142,10 +143,9 @@ namespace zenriFen.Library
 
             object value = prop.GetValue(data);
 
-            // Dates are printed as yyyy/MM/dd. A null DateTime? becomes DateTime.MinValue through
-            // Convert.ToDateTime, so it prints 0001/01/01.
+            // Dates are printed as yyyy/MM/dd; a null DateTime? prints as an empty field.
             if (prop.PropertyType == typeof(DateTime) || prop.PropertyType == typeof(DateTime?))
-                return Convert.ToDateTime(value).ToString("yyyy/MM/dd");
+                return value == null ? string.Empty : Convert.ToDateTime(value).ToString("yyyy/MM/dd");
 
             return Convert.ToString(value);
         }
@@ -278,8 +278,8 @@ namespace zenriFen.Library
 
         private Image GetImageFromUrl(string url)
         {
-            WebClient wc = new WebClient();
-            return Image.FromStream(wc.OpenRead(url));
+            using (WebClient wc = new WebClient())
+                return Image.FromStream(new MemoryStream(wc.DownloadData(url)));
         }
 
         protected void DrawBarCode(string content, double pointX, double pointY,
@@ -328,6 +328,8 @@ namespace zenriFen.Library
                 if (newSize <= 5)
                     break;
 
+                if (newFont != font)
+                    newFont.Dispose();
                 newFont = new Font(font.FontFamily, newSize);
                 size = _graphics.MeasureString(value, newFont);
             }
@@ -337,6 +339,8 @@ namespace zenriFen.Library
             // (60 - 40) / 2 = 20.
             double newPointX = rangeX + (rangeWidth - Convert.ToInt32(size.Width)) / 2;
             DrawString(value, newFont, newPointX, pointY);
+            if (newFont != font)
+                newFont.Dispose();
         }
 
         protected Bitmap GenerateBarcode(string value)
@@ -358,8 +362,8 @@ namespace zenriFen.Library
 
         protected Image GetImageFromAzure(string url)
         {
-            WebClient wc = new WebClient();
-            return Image.FromStream(wc.OpenRead(url));
+            using (WebClient wc = new WebClient())
+                return Image.FromStream(new MemoryStream(wc.DownloadData(url)));
         }
 
         private Bitmap GenerateQRCode(string value)
