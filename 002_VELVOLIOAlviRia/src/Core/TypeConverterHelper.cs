@@ -55,7 +55,7 @@ namespace VELVOLIO.AlviRia.Core
         {
             // Checked before the dictionary lookup because concrete enum types are never keys in
             // the table.
-            if ((Nullable.GetUnderlyingType(type) ?? type).IsEnum)
+            if (type.IsEnum)
                 return TypeConverters[typeof(Enum)];
             Type nullable = type;
             // Nullable<T> is unwrapped so int? uses the int converter; the converter itself
@@ -77,12 +77,13 @@ namespace VELVOLIO.AlviRia.Core
         /// <returns>object</returns>
         public static object TryConvert(Type type, object value)
         {
-            ITypeConverter convertType = GetConvertType(type);
-            Type enumType = Nullable.GetUnderlyingType(type) ?? type;
+            // Nullable<T> is unwrapped first, so a nullable enum takes the enum path as well.
+            Type targetType = Nullable.GetUnderlyingType(type) ?? type;
+            ITypeConverter convertType = GetConvertType(targetType);
             // Enums need the concrete target type, which the single-argument ITypeConverter
             // methods cannot carry, hence the cast to EnumConverter.
-            if (enumType.IsEnum)
-                return ((EnumConverter)convertType).TryConvert(enumType, value);
+            if (targetType.IsEnum)
+                return ((EnumConverter)convertType).TryConvert(targetType, value);
             else
                 return convertType.TryConvert(value);
         }
@@ -106,11 +107,11 @@ namespace VELVOLIO.AlviRia.Core
         /// <returns>object</returns>
         public static object Convert(Type type, object value)
         {
-            ITypeConverter convertType = GetConvertType(type);
-            Type enumType = Nullable.GetUnderlyingType(type) ?? type;
+            Type targetType = Nullable.GetUnderlyingType(type) ?? type;
+            ITypeConverter convertType = GetConvertType(targetType);
             // Same enum path as TryConvert, except that a name no member has throws here.
-            if (enumType.IsEnum)
-                return ((EnumConverter)convertType).Convert(enumType, value);
+            if (targetType.IsEnum)
+                return ((EnumConverter)convertType).Convert(targetType, value);
             else
                 return convertType.Convert(value);
         }
